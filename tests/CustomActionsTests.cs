@@ -5,7 +5,6 @@ using System.IO;
 using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Win32;
 using Xunit;
-using WIX_LifeView;
 
 namespace WIX_LifeView.Tests
 {
@@ -337,8 +336,6 @@ namespace WIX_LifeView.Tests
         public void CheckIsMinorUpgrade_DetectsInstalledVersion(string sCurrentDir, string sDetected)
         {
             session["REG_CURRENT_VER_DIR"] = sCurrentDir;
-            session["MICRO_VERSION"] = "70";
-            session["REG_CURRENT_MICROVERSION"] = "62";
 
             Assert.Equal(ActionResult.Success, CustomActions.CheckIsMinorUpgrade(session));
             Assert.Equal(sDetected, session["DETECTED_MINOR_UPGRADE"]);
