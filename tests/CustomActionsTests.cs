@@ -21,6 +21,16 @@ namespace WIX_LifeView.Tests
         readonly string sRoot = Path.Combine(Path.GetTempPath(), "lifeview-" + Guid.NewGuid().ToString("N"));
         readonly Session session = Session.FromHandle((IntPtr)(++nextHandle), false);
 
+        // The registry is shared by every test and run, so what the actions write is cleared first.
+        public CustomActionsTests()
+        {
+            foreach (string sKey in new[] { ".lvqi", ".lwqi", ".lgqi", "LifeView.Document.2", "LifeViewZALTANEX.Document.2", "LifeViewGW.Document.2" })
+                Registry.ClassesRoot.DeleteSubKeyTree(sKey, false);
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\zaltara", false);
+            Registry.LocalMachine.DeleteSubKeyTree(@"Software\zaltara", false);
+            Registry.LocalMachine.DeleteSubKeyTree(@"Software\Policies\Microsoft\Windows\Installer", false);
+        }
+
         public void Dispose()
         {
             if (Directory.Exists(sRoot))
@@ -316,8 +326,6 @@ namespace WIX_LifeView.Tests
         [Fact]
         public void RestoreRegistryData_Uninstall_WithoutPreviousFolderOrPolicyKey_LeavesThemAlone()
         {
-            Registry.LocalMachine.DeleteSubKeyTree(@"Software\Policies\Microsoft\Windows\Installer", false);
-            Registry.LocalMachine.DeleteSubKeyTree(@"Software\zaltara\LifeView", false);
             Registry.SetValue(@"HKEY_CLASSES_ROOT\LifeView.Document.2\DefaultIcon", "", "kept");
             session["USER_LANGUAGE"] = "0";
             session["PREV_VER_DIR"] = sRoot + "/none/";
@@ -346,7 +354,6 @@ namespace WIX_LifeView.Tests
         [InlineData("#2", null)]
         public void MinorUpgradeCustomTasks_WritesOnlyEnglishOrFrench(string sRegLanguage, object oLanguage)
         {
-            Registry.CurrentUser.DeleteSubKeyTree(@"Software\zaltara", false);
             session["REG_CURRENT_LANGUAGE"] = sRegLanguage;
 
             Assert.Equal(ActionResult.Success, CustomActions.MinorUpgradeCustomTasks(session));
