@@ -34,6 +34,7 @@ struct record {
     struct record *next;
 };
 
+static const WCHAR empty[] = { 0 };
 static struct property *properties;
 static struct record *records;
 static int nextRecordHandle = RECORD_HANDLE_BASE;
@@ -110,7 +111,6 @@ static struct record *findRecord(int hRecord)
  * ERROR_MORE_DATA and the value's length in *pcchValueBuf. */
 unsigned int MsiGetPropertyW(int hInstall, const WCHAR *szName, WCHAR *szValueBuf, unsigned int *pcchValueBuf)
 {
-    static const WCHAR empty[] = { 0 };
     struct property *p = findProperty(hInstall, szName);
     const WCHAR *value = p ? p->value : empty;
     size_t n = wlen(value);
@@ -126,11 +126,11 @@ unsigned int MsiGetPropertyW(int hInstall, const WCHAR *szName, WCHAR *szValueBu
 
 unsigned int MsiSetPropertyW(int hInstall, const WCHAR *szName, const WCHAR *szValue)
 {
-    static const WCHAR empty[] = { 0 };
-    struct property *p = findProperty(hInstall, szName);
+    struct property *p;
 
     if (szName == NULL || szName[0] == 0)
         return ERROR_INVALID_PARAMETER;
+    p = findProperty(hInstall, szName);
     if (szValue == NULL)
         szValue = empty;
     if (p == NULL) {
@@ -180,7 +180,6 @@ unsigned int MsiRecordGetFieldCount(int hRecord)
 /* Keeps the string of field 0, the one that a message prints. */
 unsigned int MsiRecordSetStringW(int hRecord, unsigned int iField, const WCHAR *szValue)
 {
-    static const WCHAR empty[] = { 0 };
     struct record *r = findRecord(hRecord);
 
     if (r == NULL)
