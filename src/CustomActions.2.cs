@@ -606,9 +606,11 @@ namespace WIX_LifeView
 				string sPREV_MAJOR_VER_SUFFIX = session["PREV_MAJOR_VER_SUFFIX"];       //ex) "63"
 
                 // This matches the name QuotesExport gave the copied database: only ZALTANEX adds
-                // its name, so GW falls to the plain name.
+                // its name, so GW's copy has the plain name.
                 if (sChannel_Name == "ZALTANEX")
                     sBaseName = "Quotes" + sPREV_MAJOR_VER_SUFFIX + sChannel_Name + ".mdb";
+                else if (sChannel_Name == "GW")
+                    sBaseName = "Quotes" + sPREV_MAJOR_VER_SUFFIX + ".mdb";
                 else
                     sBaseName = "Quotes" + sPREV_MAJOR_VER_SUFFIX + ".mdb";
 
