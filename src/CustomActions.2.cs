@@ -876,7 +876,8 @@ namespace WIX_LifeView
                 RegistryKey installKey = Registry.LocalMachine.OpenSubKey(@"Software\Policies\Microsoft\Windows\Installer", true);
                 if (installKey != null)
                 {
-                    installKey.SetValue("SecureRepairPolicy", 2, RegistryValueKind.QWord);
+                    installKey.SetValue("SecureRepairPolicy", 2, RegistryValueKind.DWord);
+                    installKey.Close();
                 }
             }
             catch (System.IO.IOException E)

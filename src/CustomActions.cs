@@ -795,7 +795,8 @@ namespace WIX_LifeView
 				RegistryKey localMachInstaller = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Policies\Microsoft\Windows\Installer", true);
 				if (localMachInstaller != null)
 				{
-					localMachInstaller.SetValue("SecureRepairPolicy", "2", RegistryValueKind.QWord);
+					localMachInstaller.SetValue("SecureRepairPolicy", "2", RegistryValueKind.DWord);
+					localMachInstaller.Close();
 				}
 			}
 			catch (IOException exc)

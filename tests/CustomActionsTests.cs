@@ -320,7 +320,7 @@ namespace WIX_LifeView.Tests
             Assert.Equal(sPrev + "LifeView.exe,0", Registry.GetValue(sClassKey + @"\DefaultIcon", "", null));
             Assert.Equal("\"" + sPrev + "LifeView.exe\" \"%1\"", Registry.GetValue(sClassKey + @"\shell\open\command", "", null));
             Assert.Equal("4.8.7", Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\zaltara\LifeView", "CurrentVersion", null));
-            Assert.Equal(2L, Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Policies\Microsoft\Windows\Installer", "SecureRepairPolicy", null));
+            Assert.Equal(2, Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Policies\Microsoft\Windows\Installer", "SecureRepairPolicy", null));
         }
 
         [Fact]
