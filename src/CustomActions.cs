@@ -905,11 +905,13 @@ namespace WIX_LifeView
 
 			pLaunchProg.Start();
 
-
-			pLaunchProg.WaitForExit();
-
+			// stderr is read on another thread while stdout is read here, both before the wait,
+			// so a child that fills either pipe can't block while this waits for it to exit
+			var errorRead = pLaunchProg.StandardError.ReadToEndAsync();
 			pLaunchProg.StandardOutput.ReadToEnd();
-			pLaunchProg.StandardError.ReadToEnd();
+			pLaunchProg.WaitForExit();
+			errorRead.Wait();
+			pLaunchProg.Close();
 			return bLaunch;
 
 		}
