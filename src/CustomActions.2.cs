@@ -1099,6 +1099,7 @@ namespace WIX_LifeView
             // Result blocks until the stderr read completes. The captured output and error text go
             // no further, and the method returns true whatever the child did.
             string error = errorTask.Result;
+            pstart.Close();
 
             return righAns;
         }
