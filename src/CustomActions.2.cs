@@ -56,13 +56,9 @@ namespace WIX_LifeView
 
                 string sExeName = "dbExport" + sPREV_MAJOR_VER_SUFFIX + sChannelBaseName + ".exe";
 
-                string sPrevExeName = sExeName;
+                string sOriginalExeFullName = Path.Combine(sAPPDIR, sExeName);
 
-                string sOriginalExeFullName = Path.Combine(sAPPDIR, sPrevExeName);
-
-                sBaseName = sExeName;
-
-                string sTempExeFullName = Path.Combine(sPREV_VER_DIR, sBaseName);
+                string sTempExeFullName = Path.Combine(sPREV_VER_DIR, sExeName);
 
                 // The export tool ships in the new folder but must run beside the old data, so it
                 // is copied into the previous-version folder. It is deleted again after the run.
@@ -102,8 +98,7 @@ namespace WIX_LifeView
 
                 File.WriteAllText(sExportBatFullName, sBatCmd);
 
-                sBaseName = sBatFileBaseName;
-                launchProcess(sPREV_VER_DIR + sBaseName, "");
+                launchProcess(sExportBatFullName, "");
 
 
                 string sSrcExportDBDir = sPREV_VER_DIR + sExeBaseName + "\\";
@@ -156,7 +151,7 @@ namespace WIX_LifeView
 
                 // This is the "dbconv" folder that QuotesExport moved into APPDIR. Without it
                 // there is nothing to import and the action does nothing.
-                string sAppDataDBName = (sAppDataDir + sExeBaseName);
+                string sAppDataDBName = sAppDataDir + sExeBaseName;
 
 
                 if (!Directory.Exists(sAppDataDBName))
@@ -205,8 +200,7 @@ namespace WIX_LifeView
                 File.WriteAllText(sExportBatFullName, sImportCmd);
 
 
-                string sBaseName = sBatFileBaseName;
-                launchProcess(sAppDataDir + sBaseName, "");
+                launchProcess(sExportBatFullName, "");
 
 
                 DeleteFile(sExportBatFullName);
@@ -447,7 +441,6 @@ namespace WIX_LifeView
 
                 launchProcess(sFullName, "");
 
-                sFullName = sAppDir + sAssemblyBat;
                 DeleteFile(sFullName);
             }
             catch (System.IO.IOException E)
@@ -705,7 +698,7 @@ namespace WIX_LifeView
 				// to give "C:\A\", the parent of the app folder.
 				for (int i=0; i < sNewArray.GetUpperBound(0)-1; i++)
 				{
-					sRemainDirName2 += sNewArray[i].ToString() + "\\";
+					sRemainDirName2 += sNewArray[i] + "\\";
 				}
 
 				// The parent folder is removed only if it is empty, so other products installed
