@@ -189,7 +189,7 @@ namespace WIX_LifeView
 
 
                 string sBatFileBaseName = "dbImport.bat";
-                string sExportBatFullName = sAppDataDir + sBatFileBaseName;
+                string sImportBatFullName = sAppDataDir + sBatFileBaseName;
 
 
                 string sImportCmd = "cd /d \"%~dp0\"";
@@ -197,17 +197,17 @@ namespace WIX_LifeView
                 sImportCmd += sExeName + " " + sCommand;
 
 
-                File.WriteAllText(sExportBatFullName, sImportCmd);
+                File.WriteAllText(sImportBatFullName, sImportCmd);
 
 
-                launchProcess(sExportBatFullName, "");
+                launchProcess(sImportBatFullName, "");
 
 
-                DeleteFile(sExportBatFullName);
+                DeleteFile(sImportBatFullName);
             }
-            catch (System.IO.IOException E2)
+            catch (System.IO.IOException E)
             {
-                session.Log("LifeView Quotes Import Action Error: " + E2.Message);
+                session.Log("LifeView Quotes Import Action Error: " + E.Message);
                 return ActionResult.Success;
             }
 
@@ -688,23 +688,23 @@ namespace WIX_LifeView
 				if (IsDirectoryEmpty(new DirectoryInfo(sRemainDirName)))
 					Directory.Delete(sRemainDirName);
 
-				string[] sNewArray = sAppDataDir.Split('\\');
+				string[] sDirParts = sAppDataDir.Split('\\');
 	                   
-				string sRemainDirName2 = "";
+				string sParentDirName = "";
 
 				// APPDIR ends in a backslash, so Split leaves an empty last element. Stopping two
 				// short of the upper bound drops that element and the app folder name. Example:
 				// "C:\A\B\" splits to {"C:","A","B",""}, upper bound 3, and the loop runs i = 0..1
 				// to give "C:\A\", the parent of the app folder.
-				for (int i=0; i < sNewArray.GetUpperBound(0)-1; i++)
+				for (int i=0; i < sDirParts.GetUpperBound(0)-1; i++)
 				{
-					sRemainDirName2 += sNewArray[i] + "\\";
+					sParentDirName += sDirParts[i] + "\\";
 				}
 
 				// The parent folder is removed only if it is empty, so other products installed
 				// beside this one keep it alive.
-				if (IsDirectoryEmpty(new DirectoryInfo(sRemainDirName2)))
-					Directory.Delete(sRemainDirName2);
+				if (IsDirectoryEmpty(new DirectoryInfo(sParentDirName)))
+					Directory.Delete(sParentDirName);
             }
             catch (System.IO.IOException E)
             {
@@ -791,7 +791,7 @@ namespace WIX_LifeView
 
             try
             {
-                string sRegKeyWows6432 = @"Software\Wow6432Node";
+                string sRegKeyWow6432 = @"Software\Wow6432Node";
 
                 string sUserLanguage = session["USER_LANGUAGE"];
                 Registry.SetValue(@"HKEY_CURRENT_USER\Software\zaltara\Illustration Software\zaltara\Settings",
@@ -833,17 +833,17 @@ namespace WIX_LifeView
                 if (!Directory.Exists(sPrevVerDir))
                     sPrevVerDir = "";
 
-                string sWordKeyName = "";
+                string sKeyValue = "";
 
                 // The icon and open command are pointed back at the older program only when its
                 // folder still exists. Otherwise they are left untouched.
                 if (sPrevVerDir.Length > 0)
                 {
-                    sWordKeyName = sPrevVerDir + @"LifeView.exe,0";
-                    Registry.SetValue(@"HKEY_CLASSES_ROOT\" + sClassName + @"\DefaultIcon", "", sWordKeyName);
+                    sKeyValue = sPrevVerDir + @"LifeView.exe,0";
+                    Registry.SetValue(@"HKEY_CLASSES_ROOT\" + sClassName + @"\DefaultIcon", "", sKeyValue);
 
-                    sWordKeyName = "\"" + sPrevVerDir + "LifeView.exe\" \"%1\"";
-                    Registry.SetValue(@"HKEY_CLASSES_ROOT\" + sClassName + @"\shell\open\command", "", sWordKeyName);
+                    sKeyValue = "\"" + sPrevVerDir + "LifeView.exe\" \"%1\"";
+                    Registry.SetValue(@"HKEY_CLASSES_ROOT\" + sClassName + @"\shell\open\command", "", sKeyValue);
                 }
 
                 string sCurrVersion = session["CURR_MAJOR_VERSION"];            //ex. "4.8.10"
@@ -852,8 +852,8 @@ namespace WIX_LifeView
                 string sKeyName = "";
                 // If a Wow6432Node key exists, the 32-bit view path under it is used for the
                 // product key.
-                if (Registry.LocalMachine.OpenSubKey(sRegKeyWows6432) != null)
-                    sKeyName = "HKEY_LOCAL_MACHINE\\" + sRegKeyWows6432 + "\\zaltara\\LifeView";
+                if (Registry.LocalMachine.OpenSubKey(sRegKeyWow6432) != null)
+                    sKeyName = "HKEY_LOCAL_MACHINE\\" + sRegKeyWow6432 + "\\zaltara\\LifeView";
                 else
                     sKeyName = "HKEY_LOCAL_MACHINE" + "\\Software\\zaltara\\LifeView";
 
@@ -1058,7 +1058,7 @@ namespace WIX_LifeView
 
         public static bool launchProcess(string sProcessFullName, string sParam)
         {
-            bool righAns = true;
+            bool bLaunch = true;
 
             var pstart = new Process();
 
@@ -1094,7 +1094,7 @@ namespace WIX_LifeView
             string error = errorTask.Result;
             pstart.Close();
 
-            return righAns;
+            return bLaunch;
         }
     }
 }
