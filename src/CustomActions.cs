@@ -86,8 +86,7 @@ namespace WIX_LifeView
 				System.IO.File.WriteAllText(strBatchFilePathName, strbat);
 
 				// Launch it once at the current version (old version) location to properly read the oLifeView registry (prev ver since path and values haven't been updated yet)
-				batchName = "dbExport.bat";       // ok to execute this batch here, the silent uninstall of LifeView hasn't occurred yet!
-				launchProcess(prevInstallPath + batchName, "");
+				launchProcess(strBatchFilePathName, "");       // ok to execute this batch here, the silent uninstall of LifeView hasn't occurred yet!
 
 				// move the dbconv folder from old version location to new version location
 				String oldPath = prevInstallPath + convertFolder + "\\";
@@ -104,7 +103,7 @@ namespace WIX_LifeView
 			}
 			catch (IOException exc)
 			{
-				session.Log("LifeView Quotes Export Action Error: " + exc.Message.ToString());
+				session.Log("LifeView Quotes Export Action Error: " + exc.Message);
 				return ActionResult.Success;
 			}
 			return ActionResult.Success;
@@ -161,15 +160,14 @@ namespace WIX_LifeView
 				strbat += Environment.NewLine;
 				strbat = strbat + queryForImport + " " + param;  
 				System.IO.File.WriteAllText(strBatchFilePathName, strbat);   // create this new now, overwriting existing contents 
-				batchName = "dbImport.bat";
-				launchProcess(installPath + batchName, "");
+				launchProcess(strBatchFilePathName, "");
 
 				//delete the bat
 				DeleteFile(strBatchFilePathName);   //remove the launch batch file
 			}
 			catch (IOException exc)
 			{
-				session.Log("LifeView Quotes Import Action Error: " + exc.Message.ToString());
+				session.Log("LifeView Quotes Import Action Error: " + exc.Message);
 				return ActionResult.Success;
 			}
 			return ActionResult.Success;
@@ -285,7 +283,7 @@ namespace WIX_LifeView
 			}
 			catch (IOException exc)
 			{
-				session.Log("Uninstall Previous Version Action Error: " + exc.Message.ToString());
+				session.Log("Uninstall Previous Version Action Error: " + exc.Message);
 				return ActionResult.Success;
 			}
 			return ActionResult.Success;
@@ -310,7 +308,7 @@ namespace WIX_LifeView
 			}
 			catch (IOException exc)
 			{
-				session.Log("SetAppRegistryPermission Action Error: " + exc.Message.ToString());
+				session.Log("SetAppRegistryPermission Action Error: " + exc.Message);
 				return ActionResult.Success;
 			}
 			return ActionResult.Success;
@@ -341,7 +339,7 @@ namespace WIX_LifeView
 			}
 			catch (IOException exc)
 			{
-				session.Log("RegisterDotNetAssemblies Action Error: " + exc.Message.ToString());
+				session.Log("RegisterDotNetAssemblies Action Error: " + exc.Message);
 				return ActionResult.Success;
 			}
 			return ActionResult.Success;
@@ -369,13 +367,12 @@ namespace WIX_LifeView
 				System.IO.File.WriteAllText(strPathfile, strConstruct);
 				
 				launchProcess(strPathfile, ""); //execute the bat
-				strPathfile = installPath + batchName;
 				DeleteFile(strPathfile);
 
 			}
 			catch (IOException exc)
 			{
-				session.Log("UnregisterDotNetAssemblies Action Error: " + exc.Message.ToString());
+				session.Log("UnregisterDotNetAssemblies Action Error: " + exc.Message);
 				return ActionResult.Success;
 			}
 			return ActionResult.Success;
@@ -412,7 +409,7 @@ namespace WIX_LifeView
 			}
 			catch (IOException exc)
 			{
-				session.Log("LifeView Install Initialization Action Error: " + exc.Message.ToString());
+				session.Log("LifeView Install Initialization Action Error: " + exc.Message);
 				return ActionResult.Success;
 			}
 			return ActionResult.Success;
@@ -469,7 +466,7 @@ namespace WIX_LifeView
 			}
 			catch (IOException exc)
 			{
-				session.Log("LifeView Install Cleanup Action Error: " + exc.Message.ToString());
+				session.Log("LifeView Install Cleanup Action Error: " + exc.Message);
 				return ActionResult.Success;
 			}
 			return ActionResult.Success;
@@ -630,7 +627,7 @@ namespace WIX_LifeView
 				path = "";
 				for (int i = 0; i < sArray.GetUpperBound(0) - 1; i++)
 				{
-					path += sArray[i].ToString() + "\\";
+					path += sArray[i] + "\\";
 				}
 				isEmpty = IsDirectoryEmpty(new DirectoryInfo(path));
 				if (isEmpty)
@@ -641,7 +638,7 @@ namespace WIX_LifeView
 			}
 			catch (IOException exc)
 			{
-				session.Log("LifeView Install Cleanup Action Error: " + exc.Message.ToString());
+				session.Log("LifeView Install Cleanup Action Error: " + exc.Message);
 				return ActionResult.Success;
 			}
 			return ActionResult.Success;
@@ -701,7 +698,7 @@ namespace WIX_LifeView
 			}
 			catch (IOException exc)
 			{
-				session.Log("LifeView Custom SetupCustomRegistry Action Error: " + exc.Message.ToString());
+				session.Log("LifeView Custom SetupCustomRegistry Action Error: " + exc.Message);
 				return ActionResult.Success;
 			}
 			return ActionResult.Success;
@@ -801,7 +798,7 @@ namespace WIX_LifeView
 			}
 			catch (IOException exc)
 			{
-				session.Log("LifeView Custom RestoreRegistryData Action Error: " + exc.Message.ToString());
+				session.Log("LifeView Custom RestoreRegistryData Action Error: " + exc.Message);
 				return ActionResult.Success;
 			}
 			return ActionResult.Success;
@@ -947,7 +944,7 @@ namespace WIX_LifeView
 			}
 			catch (IOException exc)
 			{
-				session.Log("MinorUpgradeTest Action Error: " + exc.Message.ToString());
+				session.Log("MinorUpgradeTest Action Error: " + exc.Message);
 				return ActionResult.Success;
 			}
 			return ActionResult.Success;
@@ -976,7 +973,7 @@ namespace WIX_LifeView
 			}
 			catch (IOException exc)
 			{
-				session.Log("MinorUpgradeCustomTasks Action Error: " + exc.Message.ToString());
+				session.Log("MinorUpgradeCustomTasks Action Error: " + exc.Message);
 				return ActionResult.Success;
 			}
 			return ActionResult.Success;
