@@ -54,10 +54,9 @@ namespace WIX_LifeView
 				System.IO.File.Copy(srcFilePathName, destFilePathName, true);
 
 				//copy the dbExport utility to the previous version folder - MOVE archives to new version folder
-				string queryForExport = "dbExport" + majorSuffix + cloneSuffix+".exe";
-				quotesFileName = queryForExport;
-				srcFilePathName = System.IO.Path.Combine(installPath, quotesFileName);
-				destFilePathName = System.IO.Path.Combine(prevInstallPath, quotesFileName);
+				string exportExe = "dbExport" + majorSuffix + cloneSuffix+".exe";
+				srcFilePathName = System.IO.Path.Combine(installPath, exportExe);
+				destFilePathName = System.IO.Path.Combine(prevInstallPath, exportExe);
 				System.IO.File.Copy(srcFilePathName, destFilePathName, true);
 
 				//Launch the dbExport utility to extract point data from quotes to json format files in the dbconv folder 
@@ -67,9 +66,9 @@ namespace WIX_LifeView
 					processArg = "1";
 				}
 				string instCulture = session["ProductLanguage"];
-				string AppsI = "1033";
+				string engLangCode = "1033";
 				string param = "E " + processArg + " " + convertFolder + " 0";
-				if (instCulture != AppsI)
+				if (instCulture != engLangCode)
 				{
 					//Export using French
 					param = param.Replace('E', 'F');
@@ -80,7 +79,7 @@ namespace WIX_LifeView
 				string strBatchFilePathName = prevInstallPath + batchName;
 				string strbat = "cd /d \"%~dp0\"";   // always batches built on windows!!!
 				strbat += Environment.NewLine;
-				strbat = strbat + queryForExport + " " + param;
+				strbat = strbat + exportExe + " " + param;
 
 				//create a launch batch file in the previous version directory
 				System.IO.File.WriteAllText(strBatchFilePathName, strbat);
@@ -138,16 +137,16 @@ namespace WIX_LifeView
 					cloneSuffix = clone;
 				}
 
-				string queryForImport = "dbImport" + majorSuffix + cloneSuffix + ".exe";
+				string importExe = "dbImport" + majorSuffix + cloneSuffix + ".exe";
 				string instCulture = session["ProductLanguage"];
-				string AppsI = "1033";
+				string engLangCode = "1033";
 				string processArg = "0";
 				if (clone == "ZALTANEX")
 				{
 					processArg = "1";
 				}
 				string param = "E " + processArg + " " + convertFolder + " 0";
-				if (instCulture != AppsI)
+				if (instCulture != engLangCode)
 				{
 					//Import using French
 					param = param.Replace('E', 'F');
@@ -158,7 +157,7 @@ namespace WIX_LifeView
 				string strBatchFilePathName = installPath + batchName;
 				string strbat = "cd /d \"%~dp0\"";   // always batches built on windows!!!
 				strbat += Environment.NewLine;
-				strbat = strbat + queryForImport + " " + param;  
+				strbat = strbat + importExe + " " + param;  
 				System.IO.File.WriteAllText(strBatchFilePathName, strbat);   // create this new now, overwriting existing contents 
 				launchProcess(strBatchFilePathName, "");
 
@@ -432,24 +431,24 @@ namespace WIX_LifeView
 				{
 					return ActionResult.Success;
 				}
-				string regDotNet = "Regini.exe";
-				string srcFilePathName = installPath + regDotNet;
+				string baseName = "Regini.exe";
+				string srcFilePathName = installPath + baseName;
 				DeleteFile(srcFilePathName);
 
-				regDotNet = "LifeView.ini";
-				srcFilePathName = installPath + regDotNet;
+				baseName = "LifeView.ini";
+				srcFilePathName = installPath + baseName;
 				DeleteFile(srcFilePathName);
 
-				regDotNet = "RegAsm.exe";
-				srcFilePathName = installPath + regDotNet;
+				baseName = "RegAsm.exe";
+				srcFilePathName = installPath + baseName;
 				DeleteFile(srcFilePathName);
 
-				regDotNet = "RegDotNetAssemblies.bat";
-				srcFilePathName = installPath + regDotNet;
+				baseName = "RegDotNetAssemblies.bat";
+				srcFilePathName = installPath + baseName;
 				DeleteFile(srcFilePathName);
 
-				regDotNet = "SetRegistryPermission.bat";
-				srcFilePathName = installPath + regDotNet;
+				baseName = "SetRegistryPermission.bat";
+				srcFilePathName = installPath + baseName;
 				DeleteFile(srcFilePathName);
 
 				string previousInstall = session["PREV_VER_DIR"];
@@ -459,8 +458,8 @@ namespace WIX_LifeView
 					string clone = session["CHANNEL_NAME"];
 					clone = clone == "ZALTANEX" ? clone : "";
 					string exportSetup = majorSuffix + clone;
-					regDotNet = "LifeView_" + exportSetup + "_Setup.exe";  // remove the setup from the downgrade version location
-					srcFilePathName = previousInstall + regDotNet;
+					baseName = "LifeView_" + exportSetup + "_Setup.exe";  // remove the setup from the downgrade version location
+					srcFilePathName = previousInstall + baseName;
 					DeleteFile(srcFilePathName);
 				}
 			}
@@ -491,12 +490,12 @@ namespace WIX_LifeView
 				}
 
 				string clone = session["CHANNEL_NAME"];
-				string regDotNet = "Version.xml";
+				string baseName = "Version.xml";
 				if (clone == "ZALTANEX")
 				{
-					regDotNet = regDotNet.Replace("Version", "Version_zaltanex");
+					baseName = baseName.Replace("Version", "Version_zaltanex");
 				}
-				string srcFilePathName = installPath + "Market\\" +regDotNet;
+				string srcFilePathName = installPath + "Market\\" +baseName;
 				DeleteFile(srcFilePathName);
 
 				bool isEmpty = false;
@@ -513,28 +512,28 @@ namespace WIX_LifeView
 				majorSuffix = session["PREV_MAJOR_VER_SUFFIX"];
 				if (clone == "ZALTANEX")
 				{
-					regDotNet = "Quotes" + majorSuffix+clone+".mdb";
+					baseName = "Quotes" + majorSuffix+clone+".mdb";
 				}
 				else
 				{
-					regDotNet = "Quotes" + majorSuffix+".mdb";
+					baseName = "Quotes" + majorSuffix+".mdb";
 				}
-				srcFilePathName = installPath + regDotNet;
+				srcFilePathName = installPath + baseName;
 				DeleteFile(srcFilePathName);
 
-				regDotNet = "dbImport.bat";
-				srcFilePathName = installPath + regDotNet;
+				baseName = "dbImport.bat";
+				srcFilePathName = installPath + baseName;
 				DeleteFile(srcFilePathName);
 
-				regDotNet = "Patch.bat";        // remove old patch file
-				srcFilePathName = installPath + regDotNet;
+				baseName = "Patch.bat";        // remove old patch file
+				srcFilePathName = installPath + baseName;
 				DeleteFile(srcFilePathName);
 
 				path = installPath + @"eApp\xml\";
 				if (System.IO.Directory.Exists(path))
 				{
-					regDotNet = @"*.xml";
-					DeleteFilesInDirectory(path, regDotNet);
+					baseName = @"*.xml";
+					DeleteFilesInDirectory(path, baseName);
 
 					path = installPath + @"eApp\";
 					isEmpty = IsDirectoryEmpty(new DirectoryInfo(path));
@@ -605,17 +604,17 @@ namespace WIX_LifeView
 				}
 				//--now cleanup any zaltara directories that are now empty: must always clean up the .tmp and pdf
 				path = installPath;
-				regDotNet = @"*.pdf";
-				DeleteFilesInDirectory(path, regDotNet);
+				baseName = @"*.pdf";
+				DeleteFilesInDirectory(path, baseName);
 				path = installPath + @"\presentation\";
 				if (System.IO.Directory.Exists(path))
 				{
-					regDotNet = @"*.*";
-					DeleteFilesInDirectory(path, regDotNet);
+					baseName = @"*.*";
+					DeleteFilesInDirectory(path, baseName);
 				}
 				path = installPath;
-				regDotNet = @"*.tmp";
-				DeleteFilesInDirectory(path, regDotNet);
+				baseName = @"*.tmp";
+				DeleteFilesInDirectory(path, baseName);
 
 				path = installPath;
 				isEmpty = IsDirectoryEmpty(new DirectoryInfo(path));
@@ -930,11 +929,11 @@ namespace WIX_LifeView
 			{
 				string microVersion = session["MICRO_VERSION"];  //the build version of the MSP (us/non-zaltanex) -routed through Install with setup info  
 				string productChannel = session["CHANNEL_NAME"];
-				string currInstallVersion = session["REG_CURRENT_VER_DIR"];
+				string currInstallDir = session["REG_CURRENT_VER_DIR"];
 				string currMicroVersion = session["REG_CURRENT_MICROVERSION"];
 				string currIntVersion = session["REG_CURRENT_INTVER"];  //prev installed version/build in internal MSI format
 				string mspIntVersion = session["ProductVersion"];  // this is the new target MSP internal version, NOT the installed version
-				if (currInstallVersion != "")   //if its NOT a fresh install, we're checking for minor's/patches
+				if (currInstallDir != "")   //if its NOT a fresh install, we're checking for minor's/patches
 				{
 					if (currMicroVersion == microVersion || microVersion != currMicroVersion)
 					{
